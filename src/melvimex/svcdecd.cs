@@ -1,0 +1,271 @@
+using System;
+using System.Collections.Generic;
+
+namespace melvimex {
+	/// <summary>
+	/// Degrees, minutes and seconds of one GPS coordinate, each kept as a Rational. The hours field
+	/// holds the degree part.
+	/// </summary>
+	public class GPSRational {
+		private Rational hours;
+		private Rational minutes;
+		private Rational seconds;
+		public Rational Hours { get { return this.hours; } set { this.hours = value; } }
+		public Rational Minutes { get { return this.minutes; } set { this.minutes = value; } }
+		public Rational Seconds { get { return this.seconds; } set { this.seconds = value; } }
+		/// <summary>
+		/// Expects at least three entries in the order degrees, minutes, seconds. A shorter array
+		/// throws IndexOutOfRangeException.
+		/// </summary>
+		public GPSRational(ulong[] data) {
+			this.hours = new Rational(data[0]);
+			this.minutes = new Rational(data[1]);
+			this.seconds = new Rational(data[2]);
+		}
+		/// <summary>
+		/// Expects at least 24 bytes: three 8-byte rationals for degrees, minutes and seconds, in
+		/// that order. Array.Copy throws ArgumentException when the input is shorter.
+		/// </summary>
+		public GPSRational(byte[] bytes) {
+			byte[] array, array2;
+			byte[] array1 = new byte[8];
+			array2 = new byte[8];
+			array = new byte[8];
+			System.Array.Copy(bytes, 0, array1, 0, 8);
+			System.Array.Copy(bytes, 8, array2, 0, 8);
+			System.Array.Copy(bytes, 16, array, 0, 8);
+			this.hours = new Rational(array1);
+			this.minutes = new Rational(array2);
+			this.seconds = new Rational(array);
+		}
+		public GPSRational(short h_num, short h_denom, short m_num, short m_denom, short s_num, short s_denom) {
+			this.hours = new Rational(h_num, h_denom);
+			this.minutes = new Rational(m_num, m_denom);
+			this.seconds = new Rational(s_num, s_denom);
+		}
+		/// <summary>
+		/// Folds the three parts into decimal degrees. For example, 35°, 30' and 36" give 35 +
+		/// 30/60 + 36/3600 = 35.51. No sign is applied here, so the result never reflects the N/S
+		/// or E/W reference.
+		/// </summary>
+		public double ToDouble() {
+			double num = (double)this.minutes.ToDouble() / 60.0;
+			double num2 = hours.ToDouble() + num;
+			return ((double)this.seconds.ToDouble() / 3600.0) + num2;
+		}
+		/// <summary>
+		/// Writes the three parts as plain decimals with the caller's separator between them and no
+		/// unit marks.
+		/// </summary>
+		public string ToString(string separator) {
+			return ((((this.hours.ToDouble() + separator) + this.minutes.ToDouble()) + separator) + this.seconds.ToDouble());
+		}
+		public override string ToString() {
+			return (((((this.hours.ToDouble() + "° ") + this.minutes.ToDouble()) + "' ") + this.seconds.ToDouble()) + "\"");
+		}
+	}
+	/// <summary>
+	/// One GPS fix as separate EXIF-style fields. Every field starts null or zero, and nothing here
+	/// checks that the fields agree with each other.
+	/// </summary>
+	public class GPSInfo
+	{
+		private byte[] versionId;
+		private byte[] latitudeRef;
+		private GPSRational latitude;
+		private byte[] longitudeRef;
+		private GPSRational longitude;
+		private byte altitudeRef;
+		private Rational altitude;
+		private GPSRational timeStamp;
+		private byte[] status;
+		private byte[] measureMode;
+		public GPSInfo()
+		{ }
+		public byte[] GPSVersionID
+		{
+			get
+			{
+				return this.versionId;
+			}
+			set
+			{
+				this.versionId = value;
+			}
+		}
+		public byte[] GPSLatitudeRef
+		{
+			get
+			{
+				return this.latitudeRef;
+			}
+			set
+			{
+				this.latitudeRef = value;
+			}
+		}
+		public GPSRational GPSLatitude
+		{
+			get
+			{
+				return this.latitude;
+			}
+			set
+			{
+				this.latitude = value;
+			}
+		}
+		public byte[] GPSLongitudeRef
+		{
+			get
+			{
+				return this.longitudeRef;
+			}
+			set
+			{
+				this.longitudeRef = value;
+			}
+		}
+		public GPSRational GPSLongitude
+		{
+			get
+			{
+				return this.longitude;
+			}
+			set
+			{
+				this.longitude = value;
+			}
+		}
+		public byte GPSAltitudeRef
+		{
+			get
+			{
+				return this.altitudeRef;
+			}
+			set
+			{
+				this.altitudeRef = value;
+			}
+		}
+		public Rational GPSAltitude
+		{
+			get
+			{
+				return this.altitude;
+			}
+			set
+			{
+				this.altitude = value;
+			}
+		}
+		public GPSRational GPSTimeStamp
+		{
+			get
+			{
+				return this.timeStamp;
+			}
+			set
+			{
+				this.timeStamp = value;
+			}
+		}
+		public byte[] GPSStatus
+		{
+			get
+			{
+				return this.status;
+			}
+			set
+			{
+				this.status = value;
+			}
+		}
+		public byte[] GPSMeasureMode
+		{
+			get
+			{
+				return this.measureMode;
+			}
+			set
+			{
+				this.measureMode = value;
+			}
+		}
+	}
+	/// <summary>
+	/// Holds the GPS fixes gathered from one video file, the maker id, a cancel flag and a progress
+	/// event.
+	/// </summary>
+	public class AVCParser
+	{
+		private string path;
+		private bool cancelRequested;
+		private System.Collections.Generic.List<GPSInfo> coordinates;
+		private short makerId;
+		private AVCParserParsedHandler parsedHandler;
+        /// <summary>
+        /// Keeps a fix only when both reference fields carry a valid first byte: N or S for
+        /// latitude, E or W for longitude, compared as ASCII codes. Throws when either reference
+        /// array is null or empty. Duplicate fixes are added again.
+        /// </summary>
+        private bool tryAddCoordinate(GPSInfo info)
+        {
+			System.Collections.Generic.List<GPSInfo> list;
+            list = this.coordinates;
+            if ((list != null) && (info != null))
+            {
+                if (((((info.GPSLatitudeRef[0] != 0x4e) && (info.GPSLatitudeRef[0] != 0x53)) || ((info.GPSLongitudeRef[0] != 0x45) && (info.GPSLongitudeRef[0] != 0x57)))))
+                {
+                    return false;
+                }
+                else
+                {
+                    list.Add(info);
+                    return true;
+                }
+            }
+            else
+            {
+                return false;
+            }
+        }
+		public AVCParser(string filePath) {
+			path = filePath;
+			cancelRequested = false;
+			coordinates = new System.Collections.Generic.List<GPSInfo>();
+		}
+		/// <summary>
+		/// Only sets the flag, so it takes effect wherever the flag is read.
+		/// </summary>
+		public void Cancel() {
+			this.cancelRequested = true;
+		}
+		public System.Collections.Generic.List<GPSInfo> Coordinates { get { return this.coordinates; } }
+		public short MakerID { get { return this.makerId; } }
+		/// <summary>
+		/// The synchronized accessors serialize add and remove, so handlers added or removed from
+		/// several threads are not lost.
+		/// </summary>
+		public event AVCParserParsedHandler OnParsed {
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
+			add {
+				parsedHandler = (AVCParserParsedHandler) System.Delegate.Combine(parsedHandler, value);
+			}
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
+			remove {
+				parsedHandler = (AVCParserParsedHandler) System.Delegate.Remove(parsedHandler, value);
+			}
+		}
+		/// <summary>
+		/// Copies the delegate first, so a handler removed on another thread between the null check
+		/// and the call cannot cause a NullReferenceException.
+		/// </summary>
+		protected void raise_OnParsed(AVCParser sender, double progress) {
+			AVCParserParsedHandler handler = parsedHandler;
+			if (handler != null) {
+				handler(sender, progress);
+			}
+		}
+	}
+}
