@@ -6,6 +6,11 @@ internal sealed class EmphasizeTransition : TransitionBase {
     private readonly DrawingEffect blurEffect;
     private readonly CycleTarget workTarget;
 
+    public EmphasizeTransition() : base(@"Transition\emphasize.fxo") {
+        blurEffect = new DrawingEffect(@"Transition\blur.fxo");
+        workTarget = new CycleTarget(640, 480);
+    }
+
     public sealed override void apply
     (CycleTarget target, CycleTarget input, ITransition.Parameter param) {
         // At full progress the input is passed through unchanged, skipping all effect work.
@@ -53,7 +58,7 @@ internal sealed class EmphasizeTransition : TransitionBase {
     public void Dispose5() {
     }
 
-    protected sealed override void Dispose4([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]bool disposing) {
+    protected sealed override void ReleaseResources([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]bool disposing) {
         if (disposing) {
             try {
                 base.ReleaseResources(true);
@@ -92,7 +97,7 @@ internal sealed class WipeTransition : TransitionBase {
             switch (direction) {
             case WipeDirection.Vertical:
                 visible = (float)(progress - 0.2f);
-                invisible = param.progress;
+                invisible = progress;
                 techname = "WipeY";
                 break;
             case WipeDirection.Horizontal:

@@ -24,6 +24,12 @@ internal class OverlapTransitionProvider : OverlapTransitionCache {
     private float xOffsetPixelInCanvasSize;
     private float yOffsetPixelInCanvasSize;
 
+    public OverlapTransitionProvider(int blurCount, float xOffset, float yOffset) {
+        this.blurCount = blurCount;
+        this.xOffsetPixelInCanvasSize = xOffset;
+        this.yOffsetPixelInCanvasSize = yOffset;
+    }
+
     public ITransition CreateTransition() {
         return new OverlapTransition((uint)blurCount, xOffsetPixelInCanvasSize, yOffsetPixelInCanvasSize);
     }

@@ -41,6 +41,12 @@ internal abstract class TransitionBase : ITransition, IDisposable
     protected readonly DrawingEffect drawEffect;
     protected readonly DrawingEffect auxEffect;
 
+    protected TransitionBase(string effect_file)
+    {
+        drawEffect = new DrawingEffect(effect_file);
+        auxEffect = new DrawingEffect(effect_file);
+    }
+
     public abstract void apply(CycleTarget target, CycleTarget input, ITransition.Parameter param);
 
     /// <summary>

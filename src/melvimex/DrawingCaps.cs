@@ -11,6 +11,17 @@ namespace melvimex {
         private static unsafe NativeAuxiliary* __gpu_info;
 
         /// <summary>
+        /// Copies the device caps into the shared block, allocating it on first use.
+        /// </summary>
+        public static unsafe void initialize(NativeCaps* caps)
+        {
+            if (__caps == null) {
+                __caps = (NativeCaps*)NativeMethods.Allocate((uint)sizeof(NativeCaps));
+            }
+            *__caps = *caps;
+        }
+
+        /// <summary>
         /// Setting the pointer to null after freeing makes a second call a no-op instead of a
         /// double free.
         /// </summary>
@@ -247,11 +258,10 @@ namespace melvimex {
             }
             set
             {
-                // Clamps to the static MinSize and MaxSize, not the virtual Overridden values, so
-                // subclasses overriding those do not change this range. 0.001 becomes 0.01 and 50
-                // becomes 10.
-                if (value < DigitalInkProperty.MinSize) value = DigitalInkProperty.MinSize;
-                else if (DigitalInkProperty.MaxSize < value) value = DigitalInkProperty.MaxSize;
+                // Clamps to the virtual Overridden values, so a subclass can set its own range; by
+                // default 0.001 becomes 0.01 and 50 becomes 10.
+                if (value < OverriddenMinSize) value = OverriddenMinSize;
+                else if (OverriddenMaxSize < value) value = OverriddenMaxSize;
                 this.privateSize = value;
             }
         }

@@ -770,16 +770,15 @@ namespace melvimex
 
 		/// <summary>
 		/// The key combines the lower-cased path and the file length, so a file whose size changes
-		/// gets a new cache name. The file must exist, or FileInfo.Length throws. ASCII encoding
-		/// turns non-ASCII characters into '?', so paths that differ only in those characters share
-		/// a key.
+		/// gets a new cache name. The file must exist, or FileInfo.Length throws. The path is
+		/// encoded as UTF-8, so paths that differ only in non-ASCII characters get different keys.
 		/// </summary>
 		static public string getStringHash(string src_path)
 		{
 			string path_lower = src_path.ToLower();
 
 			// pathとファイルサイズ
-			byte[] path_byte = Encoding.ASCII.GetBytes(path_lower);
+			byte[] path_byte = Encoding.UTF8.GetBytes(path_lower);
 			byte[] size_byte = BitConverter.GetBytes(new FileInfo(src_path).Length);
 
 			byte[] hash_source = new byte[size_byte.Length + path_byte.Length];

@@ -97,6 +97,35 @@ public static partial class MCH264SmartRendering {
 
         // Public methods
 
+        public SmartRenderingFile(string output_path) {
+            contents = NativeMethods.CreateSmartRenderContext(output_path);
+        }
+
+        /// <summary>
+        /// Renders the segments in order into the output. On a failure the context is cleaned up
+        /// and the error is rethrown.
+        /// </summary>
+        public void render(System.Collections.Generic.IEnumerable<Segment> segments) {
+            try {
+                foreach (Segment segment in segments) {
+                    segment.render(NativeMethods.GetRenderer(contents));
+                }
+            } catch {
+                render_internal_cleanup();
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// The encoder wrapper is always disposed after the callback, even when it throws.
+        /// </summary>
+        public void renderAudio(Action<IEncoder> callback) {
+            var enc = new AudioOutputEncoder(NativeMethods.GetAudioOutput(contents));
+            try {
+                callback(enc);
+            } finally { enc.Dispose(); }
+        }
+
         internal unsafe NativeSmartRenderContext* GetHandle() {
             return contents;
         }

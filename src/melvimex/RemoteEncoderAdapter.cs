@@ -20,6 +20,16 @@ namespace melvimex
             encoder_.begin(output_path, src_width, src_height, src_fps, src_num_channel, src_freq);
         }
 
+        public void writeVideo(SystemMemorySurface surface, long sample_time)
+        {
+            encoder_.writeVideo(surface, sample_time);
+        }
+
+        public int writeAudio(AudioPacket packet, int write_data_count, long time_stamp)
+        {
+            return encoder_.writeAudio(packet, write_data_count, time_stamp);
+        }
+
         public void end()
         {
             encoder_.end();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 
 namespace melvimex {
 	/// <summary>
@@ -240,6 +241,105 @@ namespace melvimex {
 		/// </summary>
 		public void Cancel() {
 			this.cancelRequested = true;
+		}
+		/// <summary>
+		/// The 16-byte user data UUID of an AVCHD MDPM block, then "MDPM".
+		/// </summary>
+		private static readonly byte[] mdpmSignature = {
+			0x17, 0xEE, 0x8C, 0x60, 0xF8, 0x4D, 0x11, 0xD9, 0x8C, 0xD6, 0x08, 0x00, 0x20, 0x0C, 0x9A, 0x66,
+			(byte)'M', (byte)'D', (byte)'P', (byte)'M' };
+		/// <summary>
+		/// Reads the file in chunks and gathers the GPS fix and maker id of each MDPM block (H.264
+		/// SEI user data), raising OnParsed with the fraction read after each chunk. Emulation
+		/// prevention bytes (00 00 03) are removed first. Stops when Cancel is called.
+		/// </summary>
+		public void Parse() {
+			List<byte> data = new List<byte>();
+			byte[] chunk = new byte[65536];
+			int zeros = 0;
+			using (FileStream file = new FileStream(this.path, FileMode.Open, FileAccess.Read, FileShare.Read)) {
+				int read;
+				while (!this.cancelRequested && (read = file.Read(chunk, 0, chunk.Length)) > 0) {
+					for (int i = 0; i < read; i++) {
+						if (zeros >= 2 && chunk[i] == 3) {
+							zeros = 0;
+							continue;
+						}
+						zeros = (chunk[i] == 0) ? zeros + 1 : 0;
+						data.Add(chunk[i]);
+					}
+					data.RemoveRange(0, this.parseBlocks(data));
+					this.raise_OnParsed(this, (double)file.Position / file.Length);
+				}
+			}
+		}
+		/// <summary>
+		/// Reads every whole block in data and returns how many leading bytes are done with; a
+		/// block cut off by the chunk's end is kept for the next call.
+		/// </summary>
+		private int parseBlocks(List<byte> data) {
+			int pos = 0;
+			while (true) {
+				int found = indexOfSignature(data, pos);
+				if (found < 0) {
+					return Math.Max(pos, data.Count - (mdpmSignature.Length - 1));
+				}
+				int count_at = found + mdpmSignature.Length;
+				if (count_at >= data.Count || count_at + 1 + data[count_at] * 5 > data.Count) {
+					return found;
+				}
+				this.readBlock(data, count_at + 1, data[count_at]);
+				pos = count_at + 1 + data[count_at] * 5;
+			}
+		}
+		private static int indexOfSignature(List<byte> data, int start) {
+			for (int i = start; i + mdpmSignature.Length <= data.Count; i++) {
+				int k = 0;
+				while (k < mdpmSignature.Length && data[i + k] == mdpmSignature[k]) k++;
+				if (k == mdpmSignature.Length) return i;
+			}
+			return -1;
+		}
+		/// <summary>
+		/// Each entry is a tag byte and four data bytes; a rational is a big-endian 16-bit
+		/// numerator and denominator.
+		/// </summary>
+		private void readBlock(List<byte> data, int at, int count) {
+			GPSInfo info = new GPSInfo();
+			short[] latitude = null, longitude = null, timeStamp = null;
+			for (int k = 0; k < count; k++) {
+				int tag = data[at + k * 5];
+				byte[] value = data.GetRange(at + k * 5 + 1, 4).ToArray();
+				short num = (short)((value[0] << 8) | value[1]);
+				short denom = (short)((value[2] << 8) | value[3]);
+				switch (tag) {
+				case 0xB0: info.GPSVersionID = value; break;
+				case 0xB1: info.GPSLatitudeRef = value; break;
+				case 0xB2: case 0xB3: case 0xB4: setPart(ref latitude, tag - 0xB2, num, denom); break;
+				case 0xB5: info.GPSLongitudeRef = value; break;
+				case 0xB6: case 0xB7: case 0xB8: setPart(ref longitude, tag - 0xB6, num, denom); break;
+				case 0xB9: info.GPSAltitudeRef = value[0]; break;
+				case 0xBA: info.GPSAltitude = new Rational(num, denom); break;
+				case 0xBB: case 0xBC: case 0xBD: setPart(ref timeStamp, tag - 0xBB, num, denom); break;
+				case 0xBE: info.GPSStatus = value; break;
+				case 0xBF: info.GPSMeasureMode = value; break;
+				case 0xE0: this.makerId = num; break;
+				}
+			}
+			info.GPSLatitude = toGPSRational(latitude);
+			info.GPSLongitude = toGPSRational(longitude);
+			info.GPSTimeStamp = toGPSRational(timeStamp);
+			if (info.GPSLatitudeRef != null && info.GPSLongitudeRef != null) {
+				this.tryAddCoordinate(info);
+			}
+		}
+		private static void setPart(ref short[] parts, int index, short num, short denom) {
+			if (parts == null) parts = new short[6];
+			parts[index * 2] = num;
+			parts[index * 2 + 1] = denom;
+		}
+		private static GPSRational toGPSRational(short[] p) {
+			return (p == null) ? null : new GPSRational(p[0], p[1], p[2], p[3], p[4], p[5]);
 		}
 		public System.Collections.Generic.List<GPSInfo> Coordinates { get { return this.coordinates; } }
 		public short MakerID { get { return this.makerId; } }

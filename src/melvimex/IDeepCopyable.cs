@@ -1,0 +1,6 @@
+namespace melvimex
+{
+    public interface IDeepCopyable
+    {
+    }
+}
