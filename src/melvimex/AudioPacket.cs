@@ -22,15 +22,15 @@ namespace melvimex
         {
             Debug.Assert(bits == 16);
             int remaining = sampleCount * numChannels - soundedDataCount;
-            int written = Math.Min(Math.Min(count, remaining), capacity_bytes / 2);
+            int written = Math.Max(0, Math.Min(Math.Min(count, remaining), capacity_bytes / 2));
             short* output = (short*)dest;
             for (int i = 0; i < written; i++)
             {
                 float sample = Math.Max(-1f, Math.Min(1f, data[soundedDataCount + i]));
                 output[i] = (short)(sample * short.MaxValue);
             }
-            soundedDataCount += Math.Max(written, 0);
-            return Math.Max(written, 0);
+            soundedDataCount += written;
+            return written;
         }
     }
 }
