@@ -95,14 +95,12 @@ namespace melvimex
     public class TargetTexture : Texture
     {
         public readonly int actualWidth, actualHeight;
-        public readonly ColorFmt Format;
 
         public TargetTexture(int width, int height, int actual_width, int actual_height, ColorFmt format)
             : base(width, height)
         {
             actualWidth = actual_width;
             actualHeight = actual_height;
-            Format = format;
         }
     }
 

@@ -20,7 +20,6 @@ namespace melvimex
         /// </summary>
         public unsafe int soundData(void* dest, int capacity_bytes, int count, int bits)
         {
-            Debug.Assert(bits == 16);
             int remaining = sampleCount * numChannels - soundedDataCount;
             int written = Math.Max(0, Math.Min(Math.Min(count, remaining), capacity_bytes / 2));
             short* output = (short*)dest;

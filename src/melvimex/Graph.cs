@@ -12,7 +12,7 @@ namespace melvimex
     /// <summary>
     /// What one instance of each plug-in type gave from CreatePluginResource, by type.
     /// </summary>
-    public class PluginResourceTable : PluginResource
+    internal sealed class PluginResourceTable : PluginResource
     {
         internal readonly Dictionary<Type, PluginResource> resources = new Dictionary<Type, PluginResource>();
 

@@ -16,7 +16,7 @@ public class EffectTests
     /// <summary>The start of a PNG file: signature and IHDR with the size.</summary>
     static string Png(int width, int height)
     {
-        string path = Path.Combine(Path.GetTempPath(), "melvimex-" + Guid.NewGuid().ToString("N").Substring(0, 8) + ".png");
+        string path = TestEngine.TempPath("sprites.png");
         var bytes = new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R' }
             .Concat(BitConverter.GetBytes(width).Reverse()).Concat(BitConverter.GetBytes(height).Reverse()).ToArray();
         File.WriteAllBytes(path, bytes);

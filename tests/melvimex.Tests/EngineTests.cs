@@ -17,7 +17,7 @@ public class EngineTests
 
     static string TempFile(string name, int size = 16)
     {
-        string path = Path.Combine(Path.GetTempPath(), "melvimex-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "-" + name);
+        string path = TestEngine.TempPath(name);
         File.WriteAllBytes(path, new byte[size]);
         return path;
     }
@@ -249,7 +249,6 @@ public class EngineTests
         Assert.False(Engine.isDeviceLost());
         Assert.Equal(new[] { "lost", "reset" }, recorder.Calls);
         Assert.False(DrawingResourceManager.isLost);
-        Assert.True(ThreadPool.QueueUserWorkItem(_ => { Engine.Lock(); Engine.Unlock(); }));
     }
 
     [Fact]

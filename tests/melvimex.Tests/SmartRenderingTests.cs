@@ -7,11 +7,6 @@ using Xunit;
 
 public class SmartRenderingTests
 {
-    static string TempPath(string name)
-    {
-        return Path.Combine(Path.GetTempPath(), "melvimex-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "-" + name);
-    }
-
     /// <summary>The frames of a stand-in output: width, height and first byte of each.</summary>
     static List<(int, int, byte)> Frames(string path)
     {
@@ -52,7 +47,7 @@ public class SmartRenderingTests
     [Fact]
     public void EncodedFramesAndSmartCopiedFramesReachTheOutput()
     {
-        string source = TempPath("source.mts"), output = TempPath("output.mts");
+        string source = TestEngine.TempPath("source.mts"), output = TestEngine.TempPath("output.mts");
         using (var file = new MCH264SmartRendering.SmartRenderingFile(source))
         {
             file.render(new MCH264SmartRendering.Segment[] { Encode(4, 16, 8) });
@@ -83,8 +78,8 @@ public class SmartRenderingTests
     [Fact]
     public void AFailingSegmentCleansUpAndReachesTheCaller()
     {
-        string output = TempPath("failed.mts");
-        var missing = new MCH264SmartRendering.SmartRenderSegment { MovieFile = TempPath("missing.mts"), StartFrame = 0, EndFrame = 1 };
+        string output = TestEngine.TempPath("failed.mts");
+        var missing = new MCH264SmartRendering.SmartRenderSegment { MovieFile = TestEngine.TempPath("missing.mts"), StartFrame = 0, EndFrame = 1 };
         var file = new MCH264SmartRendering.SmartRenderingFile(output);
         Assert.Throws<MCH264SmartRendering.Error>(() => file.render(new MCH264SmartRendering.Segment[] { Encode(1, 16, 8), missing }));
         unsafe { Assert.True(file.GetHandle() == null); }
@@ -96,7 +91,7 @@ public class SmartRenderingTests
     [Fact]
     public void AudioOutputSendsTheSamplesThePacketStillHolds()
     {
-        string output = TempPath("audio.mts");
+        string output = TestEngine.TempPath("audio.mts");
         var packet = new AudioPacket { samplesPerSec = 48000, numChannels = 2, sampleCount = 3, data = new[] { 0f, 0.5f, -0.5f, 1f, -1f, 0.25f } };
         using (var file = new MCH264SmartRendering.SmartRenderingFile(output))
         {

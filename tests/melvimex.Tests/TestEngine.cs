@@ -18,6 +18,12 @@ static class TestEngine
         started = true;
     }
 
+    /// <summary>A new path in the temporary folder ending in name.</summary>
+    public static string TempPath(string name)
+    {
+        return System.IO.Path.Combine(System.IO.Path.GetTempPath(), "melvimex-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "-" + name);
+    }
+
     /// <summary>Runs a static method in a new application domain, where every static starts afresh.</summary>
     public static object RunInNewDomain(CrossAppDomainDelegate callback)
     {
