@@ -111,6 +111,7 @@ internal static unsafe class NativeMethods
     public static NativeSmartRenderContext* CreateSmartRenderContext(string output_path)
     {
         File.Create(output_path).Dispose();
+        File.Delete(output_path + ".pcm");
         int handle;
         lock (outputs)
         {
@@ -181,7 +182,8 @@ internal static unsafe class NativeMethods
 
     /// <summary>
     /// Appends frames start_frame to end_frame of a file of the same form to the output, calling
-    /// on_progress after each and stopping when is_cancelled says so.
+    /// on_progress after each and stopping when is_cancelled says so. A file not of that form
+    /// gives -3.
     /// </summary>
     public static int avcSRWrapperCopyFrames(int handle, string source, int start_frame, int end_frame,
         Action<double> on_progress, Func<bool> is_cancelled)
@@ -195,9 +197,12 @@ internal static unsafe class NativeMethods
             for (int index = 0; index <= end_frame; index++)
             {
                 if (reader.BaseStream.Position >= reader.BaseStream.Length) return -2;
+                if (reader.BaseStream.Length - reader.BaseStream.Position < 16) return -3;
                 int width = reader.ReadInt32(), height = reader.ReadInt32();
                 uint fourcc = reader.ReadUInt32();
-                byte[] bytes = reader.ReadBytes(reader.ReadInt32());
+                int count = reader.ReadInt32();
+                if (count < 0 || count > reader.BaseStream.Length - reader.BaseStream.Position) return -3;
+                byte[] bytes = reader.ReadBytes(count);
                 if (index < start_frame) continue;
                 if (is_cancelled != null && is_cancelled()) break;
                 WriteFrame(writer, width, height, fourcc, bytes);

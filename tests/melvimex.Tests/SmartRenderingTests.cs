@@ -85,6 +85,9 @@ public class SmartRenderingTests
         unsafe { Assert.True(file.GetHandle() == null); }
         file.Dispose();
         Assert.Single(Frames(output));
+        File.WriteAllText(missing.MovieFile, "not a movie");
+        Assert.Throws<MCH264SmartRendering.Error>(() => new MCH264SmartRendering.SmartRenderingFile(output).render(new[] { missing }));
+        File.Delete(missing.MovieFile);
         File.Delete(output);
     }
 
@@ -93,6 +96,8 @@ public class SmartRenderingTests
     {
         string output = TestEngine.TempPath("audio.mts");
         var packet = new AudioPacket { samplesPerSec = 48000, numChannels = 2, sampleCount = 3, data = new[] { 0f, 0.5f, -0.5f, 1f, -1f, 0.25f } };
+        using (var earlier = new MCH264SmartRendering.SmartRenderingFile(output))
+            earlier.renderAudio(encoder => { encoder.begin(output, 0, 0, 0, 2, 48000); encoder.writeAudio(new AudioPacket { numChannels = 2, sampleCount = 1, data = new[] { 1f, 1f } }, 2, 0); });
         using (var file = new MCH264SmartRendering.SmartRenderingFile(output))
         {
             file.renderAudio(encoder =>
