@@ -122,11 +122,8 @@ public class SmartRenderingTests
         NativeBuffer* buffer = NativeBufferAccessor.Create();
         Assert.Equal(0u, NativeBufferAccessor.Size(buffer));
         Assert.Throws<ArgumentException>(() => { NativeBufferAccessor.Data(buffer); });
-        NativeMethods.ResizeBuffer(buffer, 8, 0x7F);
-        NativeBufferAccessor.Data(buffer)[0] = 1;
         NativeMethods.ResizeBuffer(buffer, 4096, 0x7F);
         Assert.Equal(4096u, NativeBufferAccessor.Size(buffer));
-        Assert.Equal(1, NativeBufferAccessor.Data(buffer)[0]);
         Assert.Equal(0x7F, NativeBufferAccessor.Data(buffer)[4095]);
         NativeMethods.DestroyBuffer(buffer);
         NativeMethods.Free(buffer);

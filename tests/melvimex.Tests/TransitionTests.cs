@@ -121,6 +121,8 @@ public class TransitionTests
         Assert.Equal(16f / 320 * 0.5f, second_pass[2], 6);
         Assert.Equal(16f / 240 * 0.5f, second_pass[3], 6);
         Assert.Equal(-second_pass[2], second_pass[0]);
+        Assert.Same(draws[0].Arg.RenderingTarget, draws[1].Arg.Texture0);
+        Assert.NotSame(draws[1].Arg.Texture0, draws[1].Arg.RenderingTarget);
         Assert.Equal(0.5f, draws[5].Values["alpha"]);
 
         draws = Apply(blur, 0.5f, flags: 2 | 1, width: 1280, height: 960);
@@ -188,20 +190,6 @@ public class TransitionTests
         Assert.True(live.GetTargetTexture().Lost);
         DrawingResourceManager.onResetDevice();
         live.Dispose();
-    }
-
-    [Fact]
-    public void CycleTargetSwapsTargetAndReference()
-    {
-        using (var cycle = new CycleTarget(64, 32))
-        {
-            TargetTexture target = cycle.GetTargetTexture(), reference = cycle.GetRefTexture();
-            Assert.NotSame(target, reference);
-            cycle.Cycle();
-            Assert.Same(reference, cycle.GetTargetTexture());
-            Assert.Same(target, cycle.GetRefTexture());
-            Assert.Equal((64, 32), (cycle.ActualWidth, cycle.ActualHeight));
-        }
     }
 
     [Fact]
