@@ -153,7 +153,7 @@ namespace melvimex
                                 args += rootKey + " " + subKeys[i] + " " + values[i] + " ";
                             }
 
-                            Process proc = Process.Start(Engine.getExeDirPath() + @"\admin.exe", args);
+                            using (Process proc = Process.Start(Engine.getExeDirPath() + @"\admin.exe", args))
                             if (proc != null)
                             {
                                 // Blocks the calling thread until admin.exe exits. Only exit code
