@@ -33,9 +33,9 @@ namespace melvimex {
                             info.width = bitmap_decoder.Frames[0].PixelWidth;
                             info.height = bitmap_decoder.Frames[0].PixelHeight;
 							// Metadata can be null or a type other than BitmapMetadata. In that
-							// case acg receives null, and orientation may stay unset.
+							// case getOrientation receives null, and orientation may stay unset.
 							System.Windows.Media.Imaging.BitmapMetadata metadata = bitmap_decoder.Frames[0].Metadata as System.Windows.Media.Imaging.BitmapMetadata;
-							System.Nullable<ushort> orientation = global::Module1.acg(metadata);
+							System.Nullable<ushort> orientation = global::ModuleFunctions.getOrientation(metadata);
 							info.orientationValue = orientation;
                         }
                         else

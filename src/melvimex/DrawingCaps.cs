@@ -28,7 +28,7 @@ namespace melvimex {
         public static unsafe void unInitialize()
         {
             if (__caps != null) {
-                Module1.__dia__free(__caps);
+                ModuleFunctions.free(__caps);
                 __caps = null;
             }
         }
@@ -157,10 +157,10 @@ public static class ScreenSaverBlock
     // クラスのリセット処理
     static ScreenSaverBlock()
     {
-        // Timer interval is 10 seconds, and each elapse calls Module1.unInit on a thread pool
-        // thread.
+        // Timer interval is 10 seconds, and each elapse calls ModuleFunctions.keepAwake on a
+        // thread pool thread.
         timer = new System.Timers.Timer(10 * 1000);
-        timer.Elapsed += new System.Timers.ElapsedEventHandler(Module1.unInit);
+        timer.Elapsed += new System.Timers.ElapsedEventHandler(ModuleFunctions.keepAwake);
         count = 0;
     }
 }

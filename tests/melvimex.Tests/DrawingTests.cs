@@ -117,7 +117,7 @@ public class DrawingTests
         Assert.Equal(0, TimerCount(out enabled));
         Assert.False(enabled);
 
-        Module1.unInit(null, null);
+        ModuleFunctions.keepAwake(null, null);
         Assert.Equal(3u, NativeMethods.SetThreadExecutionState(0));
     }
 }
