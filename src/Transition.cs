@@ -55,10 +55,7 @@ internal sealed class EmphasizeTransition : TransitionBase {
         }
     }
 
-    public void Dispose5() {
-    }
-
-    protected sealed override void ReleaseResources([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]bool disposing) {
+    protected sealed override void ReleaseResources(bool disposing) {
         if (disposing) {
             try {
                 base.ReleaseResources(true);
@@ -228,7 +225,7 @@ internal sealed class MoveTransition : TransitionBase {
     private MoveDirection direction;
     private bool alphaBlend;
 
-    public MoveTransition(MoveDirection direction, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]bool alphaBlend) : base("Transition\\move.fxo"){ this.direction = direction; this.alphaBlend = alphaBlend;
+    public MoveTransition(MoveDirection direction, bool alphaBlend) : base("Transition\\move.fxo"){ this.direction = direction; this.alphaBlend = alphaBlend;
     }
     public sealed override void apply(CycleTarget target, CycleTarget input, ITransition.Parameter param) {
         var p = param.progress;

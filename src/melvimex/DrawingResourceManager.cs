@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace melvimex {
@@ -159,6 +158,6 @@ namespace melvimex {
 					System.Threading.Monitor.Exit(melvimex.DrawingResourceManager.syncRoot);
 			}
 		}
-		public static bool isLost { [return: MarshalAs(UnmanagedType.U1)] get { return melvimex.DrawingResourceManager.lost; } [param: MarshalAs(UnmanagedType.U1)] set { melvimex.DrawingResourceManager.lost = value; } }
+		public static bool isLost { get { return melvimex.DrawingResourceManager.lost; } set { melvimex.DrawingResourceManager.lost = value; } }
 	}
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 using System.Diagnostics;
 using System.IO;
 using System.Windows;
@@ -187,13 +186,13 @@ namespace melvimex
         /// A true value forces decoding off even when the codec is usable. A false value restores
         /// the mode based on usableCodec.
         /// </summary>
-        public static void disableIntegratedDecode([MarshalAs(UnmanagedType.U1)] bool b)
+        public static void disableIntegratedDecode(bool b)
         {
             forceDisableDecode = b;
             updateMode();
         }
 
-        public static void disableIntegratedEncode([MarshalAs(UnmanagedType.U1)] bool b)
+        public static void disableIntegratedEncode(bool b)
         {
             forceDisableEncode = b;
             updateMode();

@@ -135,7 +135,7 @@ public static partial class MCH264SmartRendering {
         /// <summary>
         /// Both branches free the context and null the pointer, so a second call does nothing.
         /// </summary>
-        protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]bool disposing) {
+        protected virtual void Dispose(bool disposing) {
             if (disposing) {
                 NativeSmartRenderContext *a = contents;
                 if (a != null) {
@@ -269,7 +269,7 @@ internal sealed unsafe partial class NativeEncoder : IEncoder, IDisposable {
     }
     #region IDisposable メンバ
 
-    protected void Dispose2([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]bool disposing) {
+    private void Dispose(bool disposing) {
         ReleaseWriter();
     }
 
@@ -278,7 +278,7 @@ internal sealed unsafe partial class NativeEncoder : IEncoder, IDisposable {
     #region IDisposable メンバ
 
     public void Dispose() {
-        Dispose2(true);
+        Dispose(true);
         GC.SuppressFinalize(this);
     }
 
@@ -332,12 +332,12 @@ internal sealed unsafe partial class AudioOutputEncoder : IEncoder, IDisposable 
         return processed;
     }
 
-    protected void Dispose3([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]bool disposing) {
+    private void Dispose(bool disposing) {
         ReleaseBuffer();
     }
 
     public void Dispose() {
-        Dispose3(true);
+        Dispose(true);
         GC.SuppressFinalize(this);
     }
 } // AudioOutputEncoder

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 
 
 namespace melvimex
@@ -44,7 +43,6 @@ namespace melvimex
             base.OnClearInstanceResource();
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public override bool Draw(Texture input, TargetTexture output, DrawSchedule info)
         {
             Boolean l = true;

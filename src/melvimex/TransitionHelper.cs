@@ -1,5 +1,3 @@
-using System.Runtime.InteropServices;
-
 namespace melvimex
 {
     // トランジション実装時に使用するヘルパークラスです。
