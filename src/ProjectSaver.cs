@@ -6,28 +6,28 @@ sealed class ProjectSaver
     private readonly Graph graph;
     private readonly ProjectWriter writer;
     private readonly Boolean should_check_for_version;
-    private Boolean deleted;
+    private Boolean saved;
 
     internal ProjectSaver(Graph graph, ProjectWriter writer, Boolean should_check_for_version)
     {
         this.graph = graph;
         this.writer = writer;
         this.should_check_for_version = should_check_for_version;
-        this.deleted = false;
+        this.saved = false;
     }
 
     /// <summary>
-    /// Tries for 100 to enter the graph lock. On failure nothing is saved and _Deleted stays false,
+    /// Tries for 100 to enter the graph lock. On failure nothing is saved and Saved stays false,
     /// so the save can be tried again.
     /// </summary>
     internal void SaveProject()
     {
         // A second call after a successful save fails this assert.
-        melvimex.Debug.Assert(!deleted);
+        melvimex.Debug.Assert(!saved);
 
-        deleted = graph.tryEnter(100);
+        saved = graph.tryEnter(100);
 
-        if(deleted)
+        if(saved)
         {
             try
             {
@@ -40,8 +40,8 @@ sealed class ProjectSaver
         }
     }
 
-    internal Boolean _Deleted
+    internal Boolean Saved
     {
-        get { return deleted; }
+        get { return saved; }
     }
 }

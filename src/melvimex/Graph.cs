@@ -87,7 +87,7 @@ namespace melvimex
         {
             var saver = new ProjectSaver(this, w, should_check_for_version);
             saver.SaveProject();
-            return saver._Deleted;
+            return saver.Saved;
         }
 
         internal void saveImpl(ProjectWriter w, bool should_check_for_version)
