@@ -35,8 +35,7 @@ namespace melvimex {
 							// Metadata can be null or a type other than BitmapMetadata. In that
 							// case getOrientation receives null, and orientation may stay unset.
 							System.Windows.Media.Imaging.BitmapMetadata metadata = bitmap_decoder.Frames[0].Metadata as System.Windows.Media.Imaging.BitmapMetadata;
-							System.Nullable<ushort> orientation = global::ModuleFunctions.getOrientation(metadata);
-							info.orientationValue = orientation;
+							info.orientationValue = ModuleFunctions.getOrientation(metadata);
                         }
                         else
                         {

@@ -50,16 +50,12 @@ namespace melvimex {
         
         public static unsafe bool canUseDynamicTexture() {
             //  Caps2       = D3DCAPS2_DYNAMICTEXTURES
-            bool result;
-            result = (0 != (__caps->Caps2 & 0x20000000u)); 
-            return result;
+            return 0 != (__caps->Caps2 & 0x20000000u);
         }
 
         public static unsafe bool isSoftwareGetRenderTarget() {
             //  Caps3       = D3DCAPS3_COPY_TO_SYSTEMMEM
-            bool result;
-            result = (0 != (__caps->Caps3 & 0x200u));
-            return result;
+            return 0 != (__caps->Caps3 & 0x200u);
         }
 
         /// <summary>
@@ -70,8 +66,8 @@ namespace melvimex {
         public static unsafe float getPixelShaderVersion() {
             float divx;
             float n, x;
-            n = (float)(uint)((__caps->PixelShaderVersion >> 8) & 0xff);
-            x = (float)(uint)(__caps->PixelShaderVersion & 0xff);
+            n = (__caps->PixelShaderVersion >> 8) & 0xff;
+            x = __caps->PixelShaderVersion & 0xff;
             divx = 1f;
             if (1f <= x) {
                 do {
@@ -87,13 +83,13 @@ namespace melvimex {
         /// </summary>
         public static unsafe float getVertexShaderVersion() {
             if (0 == (__caps->DevCaps & 0x10000u) || 
-                0xFFFE0000u > (uint)__caps->VertexShaderVersion) {
+                0xFFFE0000u > __caps->VertexShaderVersion) {
                 return 2.0f;
             }
             float divx;
             float n, x;
-            n = (float)(uint)((__caps->VertexShaderVersion >> 8) & 0xff);
-            x = (float)(uint)(__caps->VertexShaderVersion & 0xff);
+            n = (__caps->VertexShaderVersion >> 8) & 0xff;
+            x = __caps->VertexShaderVersion & 0xff;
             divx = 1f;
             if (1f <= x) {
                 do {
@@ -111,7 +107,7 @@ namespace melvimex {
             //  DevCaps     = D3DDEVCAPS_HWTRANSFORMANDLIGHT
 
             if ((0 != (__caps->DevCaps & 0x10000u) &&
-                0xFFFE0000u <= (uint)__caps->VertexShaderVersion)) {
+                0xFFFE0000u <= __caps->VertexShaderVersion)) {
                 return false;
             }
             return true;

@@ -86,8 +86,7 @@ public class DrawingGPUInfo {
     /// </summary>
     public string gpuId {
         get {
-            uint v_id = vendor_id, d_id = device_id;
-            return string.Format("{0}-{1}", v_id, d_id);
+            return string.Format("{0}-{1}", vendor_id, device_id);
         }
     }
 

@@ -86,7 +86,7 @@ namespace melvimex
 		{
 			bool flg = false;
 
-			if (Drawing.isDeviceLost() == true)
+			if (Drawing.isDeviceLost())
 			{
 				try
 				{
@@ -157,7 +157,6 @@ namespace melvimex
 
 			// pluginリストから作成
 			var usable_list = new List<FileSourcePluginFactory>();
-			usable_list.AddRange(new List<FileSourcePluginFactory>());
 
 			ext = ext.ToLower();
 
@@ -176,8 +175,7 @@ namespace melvimex
 
 			foreach(FileSourcePluginFactory factory in fileSourceList){
 
-				int flg = (factory.ExtList != null) ? 1: 0; // null != target_ext_array
-				Debug.Assert(flg != 0);
+				Debug.Assert(factory.ExtList != null);
 				var extList = factory.ExtList;
 
 				if (extList != null)
@@ -194,7 +192,7 @@ namespace melvimex
 				}
 			}
 
-			bool UseIntegratedCodec = (IntegratedCodecManager.decodeMode == IntegratedCodecManager.DecodeMode.Disabled) ? false : true;
+			bool UseIntegratedCodec = IntegratedCodecManager.decodeMode != IntegratedCodecManager.DecodeMode.Disabled;
 			if(use_integrated_codec != null){
 				UseIntegratedCodec = (bool)use_integrated_codec;
 			}
@@ -616,16 +614,12 @@ namespace melvimex
 		/// </summary>
 		static public bool ValidWidth(int width)
 		{
-			int flg = (width < 1 || width > 2048) ? 0 : 1;
-			bool b = flg != 0;
-			return b;
+			return 1 <= width && width <= 2048;
 		}
 
 		static public bool ValidHeight(int height)
 		{
-			int flg = (height < 1 || height > 2048) ? 0 : 1;
-			bool b = flg != 0;
-			return b;
+			return 1 <= height && height <= 2048;
 		}
 
 		/// <summary>
@@ -633,13 +627,7 @@ namespace melvimex
 		/// </summary>
 		static public bool ValidFPS(double fps)
 		{
-			bool flg = false;
-			if (FrameRateMinFPS <= fps && fps <= FrameRateMaxFPS)
-			{
-				flg = true;
-			}
-
-			return flg;
+			return FrameRateMinFPS <= fps && fps <= FrameRateMaxFPS;
 		}
 
 		/// <summary>
@@ -705,14 +693,7 @@ namespace melvimex
 		static public bool isFallBackVideoFileType(string path)
 		{
 			string ext = Path.GetExtension(path).ToLower();
-			if (ext == ".mov" || ext == ".m4v")
-			{
-				return true;
-			}
-			else
-			{
-				return false;
-			}
+			return ext == ".mov" || ext == ".m4v";
 		}
 		static public bool isFallBackAudioFileType(string path)
 		{
@@ -748,7 +729,7 @@ namespace melvimex
 			else
 			{
 				// Add allows duplicates, so every copy is removed here.
-				while (fall_back_force_file_type.Remove(ext_lower) == true)
+				while (fall_back_force_file_type.Remove(ext_lower))
 				{
 				}
 			}

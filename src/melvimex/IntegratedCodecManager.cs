@@ -102,7 +102,7 @@ namespace melvimex
             subKeys.Add("ts.1");
             values.Add(@"ff,47,{B841F346-4835-4de8-AA5E-2E7CD2D4C435}");
 
-            bool repaireRequired = true;
+            bool repairRequired = true;
             string strValue = null;
 
             if(usableCodec)
@@ -112,7 +112,7 @@ namespace melvimex
                     key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(rootKey, false);
                     if (key != null)
                     {
-                        // The loop breaks at the first missing or differing value. repaireRequired
+                        // The loop breaks at the first missing or differing value. repairRequired
                         // is cleared only when the last index is reached without a break, that is,
                         // when every entry matched.
                         for (int i = 0; i < subKeys.Count; i++)
@@ -124,7 +124,7 @@ namespace melvimex
                             }
 
                             if (i == subKeys.Count - 1)
-                                repaireRequired = false;
+                                repairRequired = false;
                         }
                         key.Close();
                     }
@@ -132,10 +132,10 @@ namespace melvimex
                     {
                         // A missing root key is treated as needing no repair, so no repair is
                         // offered on machines without the splitter entries.
-                        repaireRequired = false;
+                        repairRequired = false;
                     }
 
-                    if (repaireRequired)
+                    if (repairRequired)
                     {
                         bool repaired = false;
 
@@ -208,8 +208,7 @@ namespace melvimex
 
         public static string getInfo()
         {
-            bool canUseCodec = usableCodec;
-            return string.Format("Integrated CODEC={0}\nDecode={1}\nEncode={2}", canUseCodec, decodeMode, encodeMode);
+            return string.Format("Integrated CODEC={0}\nDecode={1}\nEncode={2}", usableCodec, decodeMode, encodeMode);
         }
         }
 

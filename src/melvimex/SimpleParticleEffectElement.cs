@@ -45,7 +45,6 @@ namespace melvimex
 
         public override bool Draw(Texture input, TargetTexture output, DrawSchedule info)
         {
-            Boolean l = true;
             if (InstanceResourceState == ParticleEffectState.standby)
             {
                 return false;
@@ -55,17 +54,17 @@ namespace melvimex
             // temporary textures. The mask shader then combines them with the input into output.
             if (((ParamCheckBox)findParam(@"EffectPenSwitch")).ValueNotAnimated)
             {
-                TargetTexture streamConverterTextureTemp2 = new TargetTexture(output.Width, output.Height, output.actualWidth, output.actualHeight, ColorFmt.A8R8G8B8);
+                TargetTexture effectTexture = new TargetTexture(output.Width, output.Height, output.actualWidth, output.actualHeight, ColorFmt.A8R8G8B8);
 
-                bool flag = OnDraw(input, streamConverterTextureTemp2, info);
+                bool flag = OnDraw(input, effectTexture, info);
 
                 // Output is written only when OnDraw succeeded. Either way the result of OnDraw is
                 // returned.
                 if (flag)
                 {
-                    TargetTexture streamConverterTextureTemp1 = new TargetTexture(output.Width, output.Height, output.actualWidth, output.actualHeight, ColorFmt.A8R8G8B8);
+                    TargetTexture particleTexture = new TargetTexture(output.Width, output.Height, output.actualWidth, output.actualHeight, ColorFmt.A8R8G8B8);
 
-                    procAndRender(null, streamConverterTextureTemp1, info, DrawArg.DestColorOp.Add);
+                    procAndRender(null, particleTexture, info, DrawArg.DestColorOp.Add);
 
                     DrawArg arg = new DrawArg();
 
@@ -73,13 +72,13 @@ namespace melvimex
                     arg.TextureFilter = TextureFiltering.Linear;
                     arg.Vertex = maskVertex;
 
-                    arg.Texture0 = streamConverterTextureTemp1;
+                    arg.Texture0 = particleTexture;
                     arg.Texture1 = input;
-                    arg.Texture2 = streamConverterTextureTemp2;
+                    arg.Texture2 = effectTexture;
 
-                    // l is always true, so the inverted mask shader is chosen exactly when
-                    // InvertMask is checked at renderTime.
-                    if (((ParamCheckBox)findParam(@"InvertMask")).GetValue(info.renderTime) == l)
+                    // The inverted mask shader is chosen exactly when InvertMask is checked at
+                    // renderTime.
+                    if (((ParamCheckBox)findParam(@"InvertMask")).GetValue(info.renderTime))
                     {
                         arg.PixelShader = Engine.resource.invColorMask;
                     }
@@ -89,9 +88,9 @@ namespace melvimex
                     }
 
                     Drawing.Draw(arg);
-                    streamConverterTextureTemp1.Dispose();
+                    particleTexture.Dispose();
                 }
-                streamConverterTextureTemp2.Dispose();
+                effectTexture.Dispose();
 
                 return flag;
             }
