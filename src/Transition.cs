@@ -28,7 +28,7 @@ internal sealed class EmphasizeTransition : TransitionBase {
             });
             blurEffect.setTechnique("Blur");
             // Blur step is 3 pixels in texture units, shrinking to zero as progress reaches 1.
-            var w = (float)(3.0d / (float)workTarget.ActualWidth * (1.0d - param.progress));
+            var w = (float)(3.0d / workTarget.ActualWidth * (1.0d - param.progress));
             var blurParam = new float[4];
             // Five passes at half, one, one and a half, two and two and a half steps widen the
             // blur each pass.
@@ -87,18 +87,18 @@ internal sealed class WipeTransition : TransitionBase {
         } else {
             // Progress is stretched by 1.2 so the 0.2-wide soft edge fully clears the frame; at
             // progress 0.5 the edge runs from 0.4 to 0.6.
-            float progress = (float)(param.progress * 1.2f);
+            float progress = param.progress * 1.2f;
             float invisible = 0, visible = 0;
             string techname = null;
 
             switch (direction) {
             case WipeDirection.Vertical:
-                visible = (float)(progress - 0.2f);
+                visible = progress - 0.2f;
                 invisible = progress;
                 techname = "WipeY";
                 break;
             case WipeDirection.Horizontal:
-                visible = (float)(progress - 0.2f);
+                visible = progress - 0.2f;
                 invisible = progress;
                 techname = "WipeX";
                 break;
@@ -204,9 +204,9 @@ internal sealed class OverlapTransition : TransitionBase {
     /// <param name="progress">progress of the blur effect [0, 1]</param>
     void BlurWithoutMask(CycleTarget input, float progress) {
         // Offsets are converted to texture units and fade to zero as progress reaches 1.
-        var w = (float)(xOffset / (float)input.ActualWidth
+        var w = (float)(xOffset / input.ActualWidth
             * (1.0d - progress));
-        var h = (float)(yOffset / (float)input.ActualHeight
+        var h = (float)(yOffset / input.ActualHeight
             * (1.0d - progress));
         drawEffect.setTechnique("Blur");
         for (uint i = 0 ; i < blurCount ; ++i) {
@@ -251,14 +251,14 @@ internal sealed class MoveTransition : TransitionBase {
                     offsets[0] = 0.0f;
                     // Offset 1 at start puts the input a full frame away; it reaches 0 when delta
                     // is 1.
-                    offsets[1] = (float)(1.0f - delta);
+                    offsets[1] = 1.0f - delta;
                     break;
                 case MoveDirection.Bottom:
                     offsets[0] = 0.0f;
                     offsets[1] = delta - 1.0f;
                     break;
                 case MoveDirection.Right:
-                    offsets[0] = (float)(1.0f - delta);
+                    offsets[0] = 1.0f - delta;
                     offsets[1] = 0.0f;
                     break;
                 case MoveDirection.Left:

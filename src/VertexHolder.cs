@@ -22,13 +22,9 @@ class VertexHolder : IDisposable
     {
         if( disposing )
         {
-            IDisposable objectToDispose;
-            // The is check already excludes null, so a null vertex is simply skipped.
-            if( vertex is IDisposable )
-            {
-                objectToDispose = (IDisposable) vertex;
-                if( objectToDispose != null ) objectToDispose.Dispose();
-            }
+            // A null vertex is simply skipped.
+            IDisposable objectToDispose = vertex as IDisposable;
+            if( objectToDispose != null ) objectToDispose.Dispose();
         }
     }
 

@@ -28,16 +28,15 @@ namespace melvimex {
 		/// that order. Array.Copy throws ArgumentException when the input is shorter.
 		/// </summary>
 		public GPSRational(byte[] bytes) {
-			byte[] array, array2;
-			byte[] array1 = new byte[8];
-			array2 = new byte[8];
-			array = new byte[8];
-			System.Array.Copy(bytes, 0, array1, 0, 8);
-			System.Array.Copy(bytes, 8, array2, 0, 8);
-			System.Array.Copy(bytes, 16, array, 0, 8);
-			this.hours = new Rational(array1);
-			this.minutes = new Rational(array2);
-			this.seconds = new Rational(array);
+			byte[] hoursBytes = new byte[8];
+			byte[] minutesBytes = new byte[8];
+			byte[] secondsBytes = new byte[8];
+			System.Array.Copy(bytes, 0, hoursBytes, 0, 8);
+			System.Array.Copy(bytes, 8, minutesBytes, 0, 8);
+			System.Array.Copy(bytes, 16, secondsBytes, 0, 8);
+			this.hours = new Rational(hoursBytes);
+			this.minutes = new Rational(minutesBytes);
+			this.seconds = new Rational(secondsBytes);
 		}
 		public GPSRational(short h_num, short h_denom, short m_num, short m_denom, short s_num, short s_denom) {
 			this.hours = new Rational(h_num, h_denom);
@@ -50,9 +49,8 @@ namespace melvimex {
 		/// or E/W reference.
 		/// </summary>
 		public double ToDouble() {
-			double num = (double)this.minutes.ToDouble() / 60.0;
-			double num2 = hours.ToDouble() + num;
-			return ((double)this.seconds.ToDouble() / 3600.0) + num2;
+			double degrees = hours.ToDouble() + this.minutes.ToDouble() / 60.0;
+			return (this.seconds.ToDouble() / 3600.0) + degrees;
 		}
 		/// <summary>
 		/// Writes the three parts as plain decimals with the caller's separator between them and no
@@ -212,8 +210,7 @@ namespace melvimex {
         /// </summary>
         private bool tryAddCoordinate(GPSInfo info)
         {
-			System.Collections.Generic.List<GPSInfo> list;
-            list = this.coordinates;
+            List<GPSInfo> list = this.coordinates;
             if ((list != null) && (info != null))
             {
                 if (((((info.GPSLatitudeRef[0] != 0x4e) && (info.GPSLatitudeRef[0] != 0x53)) || ((info.GPSLongitudeRef[0] != 0x45) && (info.GPSLongitudeRef[0] != 0x57)))))

@@ -549,15 +549,14 @@ namespace melvimex
 
         public abstract void OnResolutionChanged(int width, int height);
 
-        [ System.Runtime.CompilerServices.SpecialName ]
         protected void raise_OnResolutionChangedEvt(Int32 value0, Int32 value1)
         {
         	// The delegate is copied into a local first, so a handler removed on another thread
         	// between the null test and the call cannot leave a null to invoke. The same pattern
         	// is used in every raise_ method below.
-        	CaptureSourceOnResolutionChanged __temp = this.OnResolutionChangedEvt;
-        	if (__temp != null)
-        		__temp(value0, value1);
+        	CaptureSourceOnResolutionChanged handler = this.OnResolutionChangedEvt;
+        	if (handler != null)
+        		handler(value0, value1);
         }
         
         public abstract CapturePreviewVideoRenderFormat GetPreviewVideoRenderFormat();
@@ -641,45 +640,41 @@ namespace melvimex
         /// </summary>
         public event CaptureSourceOnAnalyzed OnAnalyzed;
 
-        [ System.Runtime.CompilerServices.SpecialName ]
         protected void raise_OnAnalyzed( Boolean value0, Boolean value1 )
         {
-        	CaptureSourceOnAnalyzed __temp = this.OnAnalyzed;
-        	if( __temp != null )
-        		__temp( value0, value1 );
+        	CaptureSourceOnAnalyzed handler = this.OnAnalyzed;
+        	if( handler != null )
+        		handler( value0, value1 );
         }
 
 
         public event CaptureSourceOnRenderedVideoData OnRenderedVideoData;
         
-        [ System.Runtime.CompilerServices.SpecialName ]
         protected void raise_OnRenderedVideoData(  )
         {
-        	CaptureSourceOnRenderedVideoData __temp = this.OnRenderedVideoData;
-        	if( __temp != null )
-        		__temp(  );
+        	CaptureSourceOnRenderedVideoData handler = this.OnRenderedVideoData;
+        	if( handler != null )
+        		handler(  );
         }
         
         public event CaptureSourceOnRenderedAudioData OnRenderedAudioData;
         
-        [ System.Runtime.CompilerServices.SpecialName ]
         protected void raise_OnRenderedAudioData(  )
         {
-        	CaptureSourceOnRenderedAudioData __temp = this.OnRenderedAudioData;
-        	if( __temp != null )
-        		__temp(  );
+        	CaptureSourceOnRenderedAudioData handler = this.OnRenderedAudioData;
+        	if( handler != null )
+        		handler(  );
         }
         
         public event CaptureSourceOnResolutionChanged OnResolutionChangedEvt;
         
         public event CaptureSourceOnRenderingError OnRenderingErrorEvt;
         
-        [ System.Runtime.CompilerServices.SpecialName ]
         protected void raise_OnRenderingErrorEvt( Exception value0 )
         {
-        	CaptureSourceOnRenderingError __temp = this.OnRenderingErrorEvt;
-        	if( __temp != null )
-        		__temp( value0 );
+        	CaptureSourceOnRenderingError handler = this.OnRenderingErrorEvt;
+        	if( handler != null )
+        		handler( value0 );
         }
         
         protected override void Dispose(bool disposing)
