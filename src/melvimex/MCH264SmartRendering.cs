@@ -77,20 +77,16 @@ public static partial class MCH264SmartRendering {
 
         // Private methods
         void render_internal_cleanup() {
-            NativeSmartRenderContext* contents_ = contents;
-            if (contents_ != null) {
-                NativeSmartRenderContext *a = contents_;
-                NativeMethods.DestroyContextBase((NativeContextBase*)a);
-                NativeMethods.Free((void*)a);
+            if (contents != null) {
+                NativeMethods.DestroyContextBase((NativeContextBase*)contents);
+                NativeMethods.Free(contents);
                 contents = null;
             }
         }
         void render_internal_cleanup__finalizer() {
-            NativeSmartRenderContext* contents_ = contents;
-            if (contents_ != null) {
-                NativeSmartRenderContext *a = contents_;
-                NativeMethods.DestroyContextBase((NativeContextBase*)a);
-                NativeMethods.Free((void*)a);
+            if (contents != null) {
+                NativeMethods.DestroyContextBase((NativeContextBase*)contents);
+                NativeMethods.Free(contents);
                 contents = null;
             }
         }
@@ -137,10 +133,9 @@ public static partial class MCH264SmartRendering {
         /// </summary>
         protected virtual void Dispose(bool disposing) {
             if (disposing) {
-                NativeSmartRenderContext *a = contents;
-                if (a != null) {
-                    NativeMethods.DestroySmartRenderContext(a);
-                    NativeMethods.Free((void*)a);
+                if (contents != null) {
+                    NativeMethods.DestroySmartRenderContext(contents);
+                    NativeMethods.Free(contents);
                     contents = null;
                 }
             } else { // finalizer
@@ -181,7 +176,7 @@ internal static unsafe class NativeBufferAccessor {
         try {
             return memory != null ? NativeMethods.ConstructBuffer(memory) : null;
         } catch {
-            NativeMethods.Free((void*)memory);
+            NativeMethods.Free(memory);
             throw;
         }
     }
