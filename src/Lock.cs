@@ -7,13 +7,8 @@ internal struct LockStatusText
     /// <summary>
     /// Note that the locked status text is an empty string and the unlocked status text is null.
     /// </summary>
-    public static string lockedText = EmptyValues.Empty;
+    public static string lockedText = string.Empty;
     public static string unlockedText = null;
-
-    public struct EmptyValues
-    {
-        public static readonly string Empty = "";
-    }
 }
 
 /*
