@@ -3,7 +3,7 @@ using melvimex;
 
 sealed class SampleParamMapper
 {
-    private readonly ParamDouble cached;
+    private readonly ParamDouble param;
     private readonly long offset;
     private readonly double adjust;
 
@@ -13,7 +13,7 @@ sealed class SampleParamMapper
     /// </summary>
     internal SampleParamMapper(ParamDouble param, long start_offset, AudioPacket packet)
     {
-        this.cached = param;
+        this.param = param;
         this.offset = start_offset;
         this.adjust = 1000000000.0 / (packet.samplesPerSec * packet.numChannels);
     }
@@ -29,6 +29,6 @@ sealed class SampleParamMapper
     /// </summary>
     private double InterpolatorImpl(int sample)
     {
-        return cached.GetValue((long)(adjust * sample) + offset);
+        return param.GetValue((long)(adjust * sample) + offset);
     }
 }

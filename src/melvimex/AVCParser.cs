@@ -200,7 +200,7 @@ namespace melvimex {
 	{
 		private string path;
 		private bool cancelRequested;
-		private System.Collections.Generic.List<GPSInfo> coordinates;
+		private List<GPSInfo> coordinates;
 		private short makerId;
 		private AVCParserParsedHandler parsedHandler;
         /// <summary>
@@ -231,7 +231,7 @@ namespace melvimex {
 		public AVCParser(string filePath) {
 			path = filePath;
 			cancelRequested = false;
-			coordinates = new System.Collections.Generic.List<GPSInfo>();
+			coordinates = new List<GPSInfo>();
 		}
 		/// <summary>
 		/// Only sets the flag, so it takes effect wherever the flag is read.
@@ -338,7 +338,7 @@ namespace melvimex {
 		private static GPSRational toGPSRational(short[] p) {
 			return (p == null) ? null : new GPSRational(p[0], p[1], p[2], p[3], p[4], p[5]);
 		}
-		public System.Collections.Generic.List<GPSInfo> Coordinates { get { return this.coordinates; } }
+		public List<GPSInfo> Coordinates { get { return this.coordinates; } }
 		public short MakerID { get { return this.makerId; } }
 		/// <summary>
 		/// The synchronized accessors serialize add and remove, so handlers added or removed from

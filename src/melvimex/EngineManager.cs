@@ -21,7 +21,7 @@ namespace melvimex
 
 		// for sound out
 		static private object objForSynchro;
-		static private IntPtr parentWindow = new IntPtr(0);
+		static private IntPtr parentWindow = IntPtr.Zero;
 		static private SoundOutModule soundOutModule = null;
 
 		static private List<string> fall_back_force_file_type;
