@@ -32,21 +32,6 @@ internal class ScopedLock : IDisposable
         Acquire();
     }
 
-    public ScopedLock(NativeEncoder target)
-        : this((object)target)
-    {
-    }
-
-    public ScopedLock(AudioOutputEncoder target)
-        : this((object)target)
-    {
-    }
-
-    public ScopedLock(Type target)
-        : this((object)target)
-    {
-    }
-
     public bool HoldsLock()
     {
         return locked;
